@@ -193,11 +193,10 @@ namespace BelsaRen
                 {
                     var errorContent = Localization.NetWorkDisconnected;
                     DisplayErrorStatus(string.Format(Localization.DownloadFailed, errorContent));
+                    btnAction.Visibility = Visibility.Visible;
+                    btnAction.Content = Localization.RetryButtonText;
+                    btnAction.Tag = ActionType.RetryDownload;
                 }));
-
-                btnAction.Visibility = Visibility.Visible;
-                btnAction.Content = Localization.RetryButtonText;
-                btnAction.Tag = ActionType.RetryDownload;
             }
             else
             {
