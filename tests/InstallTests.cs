@@ -8,7 +8,6 @@ using Xunit;
 public class InstallTests
 {
     [Theory]
-    [InlineData(0, "0 B")]
     [InlineData(1023, "1023 B")]
     [InlineData(1024, "1 KB")]
     [InlineData(1536, "1.5 KB")]

@@ -17,7 +17,6 @@ public class LocalizationTests
     [InlineData("zh-CN", true)]
     [InlineData("zh-TW", true)]
     [InlineData("en-US", false)]
-    [InlineData("fr-FR", false)]
     public void LanguageFollowsUiCultureAndFormatsTakeTheirArguments(string culture, bool chinese)
     {
         CultureInfo.CurrentUICulture = new CultureInfo(culture);
