@@ -18,7 +18,7 @@ namespace BelsaRen
     public partial class App
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(Application));
-        private static readonly string AppGuid = Assembly.GetExecutingAssembly().GetType().GUID.ToString();
+        private static readonly string AppGuid = typeof(App).GUID.ToString();
 
         private static Mutex _mutex;
 
