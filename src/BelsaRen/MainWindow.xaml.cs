@@ -79,7 +79,9 @@ namespace BelsaRen
             onlineBackgroundImage.Source = Config.OnlineBackground;
 
             // The added suffix makes the path end in .exe so it can be started as an executable.
-            _targetFile = Path.GetTempFileName() + "_NsInstaller.exe";
+            var tempFile = Path.GetTempFileName();
+            _targetFile = tempFile + "_NsInstaller.exe";
+            File.Delete(tempFile);
 
             _bgSigVerifier = new BackgroundWorker
             {
@@ -139,6 +141,7 @@ namespace BelsaRen
         private void DownloadDesktopClient(Uri url, string targetFilePath)
         {
             _isDownloading = true;
+            _startedAt = default(DateTime);
             // Six chunks download in parallel. Each block read times out after 3000 ms, and a
             // failure is retried up to 5 times. Space is reserved up front, so a full disk fails
             // before any transfer.
@@ -155,7 +158,9 @@ namespace BelsaRen
                     4096, // minimum size of a chunk, value in byte
                 ReserveStorageSpaceBeforeStartingDownload = true,
             };
-            // A new service is built on each call, and Install disposes the last one.
+            // A new service is built on each call, so the one from a failed attempt is disposed
+            // first, and Install disposes the last one.
+            _downloader?.Dispose();
             _downloader = new DownloadService(downloadConfig);
             _downloader.DownloadProgressChanged += Downloader_DownloadProgressChanged;
             _downloader.DownloadFileCompleted += DownloadInstallFileCompleted;
@@ -213,9 +218,9 @@ namespace BelsaRen
         }
 
         /// <summary>
-        /// The speed is averaged over the whole time since the first progress event, and that first
-        /// event only records the start and shows 0. For example, 5 MB received 10 s after the
-        /// first event shows about 0.5 MB/s.
+        /// The speed is averaged over the whole time since the attempt's first progress event, and
+        /// that first event only records the start and shows 0. For example, 5 MB received 10 s
+        /// after the first event shows about 0.5 MB/s.
         /// </summary>
         private void Downloader_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
@@ -273,9 +278,12 @@ namespace BelsaRen
                     Log.Warn("The downloaded file does not have a valid signature.");
 
                     FinderUtils.SendInstallFailEventAsync(_downloadTimespan.TotalSeconds, 0, "The downloaded file does not have a valid signature.");
-                    btnAction.Visibility = Visibility.Visible;
-                    btnAction.Content = Localization.RetryButtonText;
-                    btnAction.Tag = ActionType.RetryDownload;
+                    Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        btnAction.Visibility = Visibility.Visible;
+                        btnAction.Content = Localization.RetryButtonText;
+                        btnAction.Tag = ActionType.RetryDownload;
+                    }));
                 }
             }
         }
@@ -472,6 +480,12 @@ namespace BelsaRen
                     CreateNoWindow = true,
                 });
                 process.WaitForExit();
+                var exitCode = process.ExitCode;
+                process.Dispose();
+                if (exitCode != 0)
+                {
+                    throw new Exception($"UnZip {Path.GetFileName(file)} failed with exit code: {exitCode}");
+                }
                 Log.Info($"UnZip {Path.GetFileName(file)} succeed.");
                 UnZipDisplay($"{Interlocked.Increment(ref count)}/{fileCount}");
             });
@@ -655,6 +669,7 @@ namespace BelsaRen
                     System.Windows.MessageBoxImage.Exclamation) != MessageBoxResult.Yes)
                 {
                     e.Cancel = true;
+                    return;
                 }
                 else
                 {
