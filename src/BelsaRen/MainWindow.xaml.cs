@@ -196,8 +196,7 @@ namespace BelsaRen
 
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    var errorContent = Localization.NetWorkDisconnected;
-                    DisplayErrorStatus(string.Format(Localization.DownloadFailed, errorContent));
+                    DisplayErrorStatus(string.Format(Localization.DownloadFailed, Localization.NetWorkDisconnected));
                     btnAction.Visibility = Visibility.Visible;
                     btnAction.Content = Localization.RetryButtonText;
                     btnAction.Tag = ActionType.RetryDownload;
@@ -257,7 +256,7 @@ namespace BelsaRen
         {
             if (e.Error != null)
             {
-                DisplayErrorStatus(string.Format(Localization.UnableVerifySignature));
+                DisplayErrorStatus(Localization.UnableVerifySignature);
                 Log.Warn("Unable to verify signature", e.Error);
 
                 FinderUtils.SendInstallFailEventAsync(_downloadTimespan.TotalSeconds, 0, "Unable to verify signature.");
@@ -274,7 +273,7 @@ namespace BelsaRen
                 }
                 else
                 {
-                    DisplayErrorStatus(string.Format(Localization.SignatureNotValid));
+                    DisplayErrorStatus(Localization.SignatureNotValid);
                     Log.Warn("The downloaded file does not have a valid signature.");
 
                     FinderUtils.SendInstallFailEventAsync(_downloadTimespan.TotalSeconds, 0, "The downloaded file does not have a valid signature.");
@@ -336,8 +335,7 @@ namespace BelsaRen
             // The download is complete by now, so the service is released.
             _downloader?.Dispose();
             Log.Info("Installing: " + targetPath);
-            // The lambda is a Func<bool> because the assignment expression returns a bool.
-            Dispatcher.BeginInvoke(new Func<bool>(() => progressBar.IsIndeterminate = true));
+            Dispatcher.BeginInvoke(new Action(() => progressBar.IsIndeterminate = true));
             try
             {
                 _installStartTime = DateTime.Now;
@@ -530,8 +528,7 @@ namespace BelsaRen
             // one event message.
             if (fileInfo.Exists && fileInfo.Length <= Config.LogFileUploadSizeLimit) //仅上传不超过大小限制的日志文件
             {
-                const string theDsn = @"https://YOUR_SENTRY_KEY@sentry.example/5";
-                var ravenClient = new RavenClient(theDsn);
+                var ravenClient = new RavenClient(@"https://YOUR_SENTRY_KEY@sentry.example/5");
 
                 var fileContent = File.ReadAllText(filepath, System.Text.Encoding.UTF8);
                 ravenClient.Capture(new SentryEvent(fileContent));
